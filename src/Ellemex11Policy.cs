@@ -360,7 +360,7 @@ namespace Ellemex.Framework.Policy
     #region File relocations
     /// <summary>
     /// Makes a local copy of Ellemex Application interface under lock and ensures it's not null.
-    /// If it is, the method throws a FrameworkException. Exceptions raised by the action are traced.
+    /// If it is, the method throws a FrameworkException. Exceptions raised by the action are traced and rethrown.
     /// </summary>
     /// <param name="Do">an action to be performed with Ellemex Application interface</param>
     private void WithLocalEllemexApplication(Action<IEllemexApplication> Do)
@@ -381,9 +381,10 @@ namespace Ellemex.Framework.Policy
       }
       catch(Exception Ex)
       {
-        // Exceptions from the action are traced and swallowed, so exceptions thrown inside these
-        // delegates never reach the caller; only the null check above still throws.
+        // Exceptions from the action are traced and passed on, so the license's refusals thrown
+        // inside these delegates reach the caller.
         Trace.TraceInformation (Ex.ToString());
+        throw;
       }
     }
     #endregion
@@ -609,8 +610,8 @@ namespace Ellemex.Framework.Policy
                                  response = NonBlocking.Invoke(delegate { return localEllemexApplication.OnShowMainWindow(handle); });
                                });
 
-        // Only a false answer from the license ends the application; if the callback threw, the
-        // error was swallowed and response stays true.
+        // A false answer from the license ends the application; if the callback threw, that
+        // exception has already reached the caller.
         if (false == response)
         {
             throw new ImmediateExitException("License doesn't allow application to continue");
@@ -984,8 +985,8 @@ namespace Ellemex.Framework.Policy
 
             WithLocalEllemexApplication(delegate(IEllemexApplication localEllemexApplication)
             {
-                // Throws inside the delegate, where WithLocalEllemexApplication swallows it, so
-                // bAllowed and bInstalled keep their defaults of true.
+                // Throws inside the delegate; WithLocalEllemexApplication passes it on to the caller,
+                // so no application is started without a license.
                 CheckLicenseCreated();
                 if (null == localEllemexApplication)
                 {
