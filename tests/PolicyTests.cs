@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using Ellemex.Framework.Policy;
@@ -85,14 +86,19 @@ namespace MediaHome.Wpf.Tests
     }
 
     [Fact]
-    public void HelpIsNotLaunchedWithoutItsLanguageOrFile()
+    public void HelpOpensTheInstalledFileOfTheNearestLanguage()
     {
+      // Mono's shell runs an executable file itself, so the German help file is a script
+      string helpFile = Path.Combine(folder, "MediaHome.de-DE.chm");
+      File.WriteAllText(helpFile, "#!/bin/sh\n");
+      Process.Start("chmod", "+x " + helpFile).WaitForExit();
       SolutionExplorer explorer = SEFactory.CreateSolutionExplorerInstance((int)AppId);
       CultureInfoHelper helper = new CultureInfoHelper(explorer[(int)AppId].GetAppInstalledLanguages(), ci => true);
       HelpLauncher launcher = new HelpLauncher(AppId, "MediaHome", helper, explorer);
 
       Assert.False(launcher.LaunchHelp(new CultureInfo("it-IT")));
       Assert.False(launcher.LaunchHelp(new CultureInfo("en-US")));
+      Assert.True(launcher.LaunchHelp(new CultureInfo("de-AT")));
     }
   }
 }
