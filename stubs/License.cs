@@ -77,10 +77,6 @@ namespace Ellemex.License
   /// </summary>
   public class FatalErrorException : Exception
   {
-    public FatalErrorException(string message)
-      : base(message)
-    {
-    }
   }
 
   /// <summary>

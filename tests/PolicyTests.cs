@@ -45,7 +45,6 @@ namespace MediaHome.Wpf.Tests
                    policy.GetCopyright(ci));
       Assert.Equal(company.GetCompanyRelatedString(EllemexCompanyStringID.COMPSTR_BUSINESS_ADDRESS).Replace("\n", " "),
                    policy.GetCompanyAddress(ci));
-      Assert.DoesNotContain("\n", policy.GetCompanyAddress(ci));
       Assert.Equal(company.GetCompanyRelatedString(EllemexCompanyStringID.COMPSTR_TRADEMARK_DISCLAIMER),
                    policy.GetTrademarkDisclaimer(ci));
     }
