@@ -1014,7 +1014,7 @@ namespace Ellemex.Framework.Policy
             }
 
             // see if application is installed(reported - license doesn't know about files on the disk) and discover the path
-            String rocker_path;
+            String appPath;
             lock (usage)
             {
                 if (null == sExplorer)
@@ -1039,7 +1039,7 @@ namespace Ellemex.Framework.Policy
                         Logger.Error(message); // $FRCANDIDATE
                         throw new FrameworkException(message);
                     }
-                    rocker_path = appInfo.InstallationPath;
+                    appPath = appInfo.InstallationPath;
                 }
                 catch (SEGenericException ex)
                 {
@@ -1048,7 +1048,7 @@ namespace Ellemex.Framework.Policy
                 }
             }
 
-        if (rocker_path == null)
+        if (appPath == null)
         {
             string message = String.Format("Cannot determine application's path for ID {0}", eAppID);
             Logger.Error(message); // $FRCANDIDATE
@@ -1056,24 +1056,24 @@ namespace Ellemex.Framework.Policy
         }
 
             // launch the process
-            if (!File.Exists(rocker_path))
+            if (!File.Exists(appPath))
             {
                 // Arguments are given in order id, path, so the format uses {1} for the path.
-                Logger.ErrorFormat("File not found by path {1} (app ID {0})", eAppID, rocker_path); // $FRCANDIDATE
+                Logger.ErrorFormat("File not found by path {1} (app ID {0})", eAppID, appPath); // $FRCANDIDATE
                 return false;
             }
 
-            Process call_rocker = new Process();
-            call_rocker.StartInfo.FileName = rocker_path;
+            Process appProcess = new Process();
+            appProcess.StartInfo.FileName = appPath;
             // Shell execution lets the path be started the way the shell would open it.
-            call_rocker.StartInfo.UseShellExecute = true;
+            appProcess.StartInfo.UseShellExecute = true;
             if (arguments != null)
             {
-                call_rocker.StartInfo.Arguments = arguments;
+                appProcess.StartInfo.Arguments = arguments;
             }
             try
             {
-                call_rocker.Start();
+                appProcess.Start();
             }
             catch (Win32Exception ex)
             {
