@@ -79,7 +79,7 @@ namespace Ellemex.Framework.Policy
     public Ellemex11Policy(ILicensedApplication licensedApplication, Parameters parameters)
     {
       this.licensedApplication = licensedApplication;
-      this.usage = new System.Object();
+      this.usage = new object();
 
       this.parameters = parameters;
     }
@@ -953,7 +953,7 @@ namespace Ellemex.Framework.Policy
     {
       // Stays zero when there is no application or main window, and the license then receives a
       // zero parent handle.
-      IntPtr mainWindowHandle = new IntPtr(0);
+      IntPtr mainWindowHandle = IntPtr.Zero;
 
       Application app = Application.Current; // Even if a policy is run on a different thread than the app's, current app
       // object is still accessible
