@@ -766,22 +766,19 @@ namespace Ellemex.Framework.Policy
 
     public string GetCopyright(CultureInfo ci)
     {
-      string raw = GetCompanyRelatedData(EllemexCompanyStringID.COMPSTR_COPYRIGHT_NOTICE);
       // Line breaks are flattened to spaces so the text fits single-line resources; the culture
       // argument is not used.
-      return raw.Replace("\n", " ");
+      return GetCompanyRelatedData(EllemexCompanyStringID.COMPSTR_COPYRIGHT_NOTICE).Replace("\n", " ");
     }
 
     public string GetCompanyAddress(CultureInfo ci)
     {
-      string raw = GetCompanyRelatedData(EllemexCompanyStringID.COMPSTR_BUSINESS_ADDRESS);
-      return raw.Replace("\n", " ");
+      return GetCompanyRelatedData(EllemexCompanyStringID.COMPSTR_BUSINESS_ADDRESS).Replace("\n", " ");
     }
 
     public string GetTrademarkDisclaimer(CultureInfo ci)
     {
-      string trademarkDisclaimer = GetCompanyRelatedData(EllemexCompanyStringID.COMPSTR_TRADEMARK_DISCLAIMER);
-      return trademarkDisclaimer;
+      return GetCompanyRelatedData(EllemexCompanyStringID.COMPSTR_TRADEMARK_DISCLAIMER);
     }
 
     private string GetCompanyRelatedData(EllemexCompanyStringID id)
